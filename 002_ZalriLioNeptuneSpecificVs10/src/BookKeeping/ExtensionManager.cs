@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Reflection;
 using Microsoft.VisualStudio.ExtensionManager;
-using Microsoft.VisualStudio.ExtensionManager.UI;
 using Microsoft.VisualStudio.Shell;
 using ZalriLio.Neptune.SpecificBase;
 using ZalriLio.Neptune.Utils;

@@ -164,7 +164,7 @@ namespace ZalriLio.Neptune.Specific.Vs10.VsAdapters
             return m_UnderlyingShell.LoadPackageString(ref guidPackage, resid, out pbstrOut);
         }
 
-        public int LoadUILibrary(ref Guid guidPackage, uint dwExFlags, out uint phinstOut)
+        public int LoadUILibrary(ref Guid guidPackage, uint dwExFlags, out IntPtr phinstOut)
         {
             return m_UnderlyingShell.LoadUILibrary(ref guidPackage, dwExFlags, out phinstOut);
         }

@@ -1,0 +1,10 @@
+namespace ZalriLio.Neptune.SpecificBase
+{
+	public enum ExtensionState
+	{
+		NotInstalled,
+		Enabled,
+		Disabled,
+		RestartRequired
+	}
+}

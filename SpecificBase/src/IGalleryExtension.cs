@@ -1,0 +1,14 @@
+using System;
+
+namespace ZalriLio.Neptune.SpecificBase
+{
+	/// <summary>
+	/// This product's gallery entry, which is downloaded and then installed.
+	/// </summary>
+	public interface IGalleryExtension
+	{
+		Version Version { get; }
+		void Download();
+		void Install();
+	}
+}
