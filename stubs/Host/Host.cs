@@ -21,15 +21,13 @@ namespace ZalriLio.Neptune.HostStandIn
 		public Host(params string[] projectFiles)
 		{
 			BuildManager = new SolutionBuildManager(projectFiles);
-			Shell = new Shell(new OleServiceProvider(BuildManager));
 			Services = new ServiceContainer();
-			Services.AddService(typeof(SVsShell), Shell);
+			Services.AddService(typeof(SVsShell), new Shell(new OleServiceProvider(BuildManager)));
 			Services.AddService(typeof(SVsSolutionBuildManager), BuildManager);
 			ComponentModel = new ComponentModel(new HostServiceProvider(Services));
 		}
 
 		public SolutionBuildManager BuildManager { get; private set; }
-		public Shell Shell { get; private set; }
 		public ServiceContainer Services { get; private set; }
 		public IComponentModel ComponentModel { get; private set; }
 	}
