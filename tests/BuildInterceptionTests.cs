@@ -1,6 +1,7 @@
 extern alias Vs10;
 extern alias Vs12;
 
+using System;
 using System.ComponentModel.Design;
 using Microsoft.VisualStudio;
 using Microsoft.VisualStudio.Shell;
@@ -93,14 +94,41 @@ namespace ZalriLio.Neptune.Tests
 			Assert.Equal(1, listener.Succeeded);
 		}
 
-		[Fact]
-		public void ListenerCancelInBeginIsNotPassedBackToTheHost()
+		[Theory]
+		[InlineData("Begin")]
+		[InlineData("StartUpdate")]
+		public void ListenerCancelReachesTheHost(string cancelIn)
 		{
-			var plain = Advise(new PlainListener { CancelInBegin = true });
+			var plain = Advise(new PlainListener { CancelIn = cancelIn });
 
 			Build(BuildManager);
 
-			Assert.Equal(new[] { 0, 0, 0 }, plain.Done);
+			Assert.Equal(new[] { 0, 0, 1 }, plain.Done);
+		}
+
+		[Fact]
+		public void UnadvisedListenerIsNotToldOfAPretendBuild()
+		{
+			var plain = new PlainListener();
+			uint cookie;
+			BuildManager.AdviseUpdateSolutionEvents(plain, out cookie);
+			BuildManager.UnadviseUpdateSolutionEvents(cookie);
+
+			m_Adapter.PretendTheresBeenABuild();
+
+			Assert.Null(plain.Done);
+		}
+
+		[Fact]
+		public void BuildManagerQueryThatTheHostFailsReturnsTheFailure()
+		{
+			var hostProvider = new HostStandIn.OleServiceProvider(m_Host.BuildManager);
+			var guidService = typeof(IVsSolutionBuildManager2).GUID;
+			var iid = VSConstants.IID_IUnknown;
+			IntPtr unknown;
+
+			Assert.Equal(VSConstants.E_NOINTERFACE, new Vs12Adapters.OleServiceProvider(hostProvider, m_Adapter).QueryService(ref guidService, ref iid, out unknown));
+			Assert.Equal(VSConstants.E_NOINTERFACE, new Vs10Adapters.OleServiceProvider(hostProvider, m_Adapter).QueryService(ref guidService, ref iid, out unknown));
 		}
 
 		[Fact]
@@ -138,16 +166,17 @@ namespace ZalriLio.Neptune.Tests
 		}
 
 		/// <summary>
-		/// A listener without OnUserInitiatedBuild, which can cancel in UpdateSolution_Begin.
+		/// A listener without OnUserInitiatedBuild, which can cancel in UpdateSolution_Begin or
+		/// UpdateSolution_StartUpdate.
 		/// </summary>
 		private sealed class PlainListener : IVsUpdateSolutionEvents
 		{
-			public bool CancelInBegin { get; set; }
+			public string CancelIn { get; set; }
 			public int[] Done { get; private set; }
 
 			public int UpdateSolution_Begin(ref int pfCancelUpdate)
 			{
-				pfCancelUpdate = CancelInBegin ? 1 : 0;
+				pfCancelUpdate = CancelIn == "Begin" ? 1 : 0;
 				return VSConstants.S_OK;
 			}
 
@@ -157,7 +186,12 @@ namespace ZalriLio.Neptune.Tests
 				return VSConstants.S_OK;
 			}
 
-			public int UpdateSolution_StartUpdate(ref int pfCancelUpdate) { return VSConstants.S_OK; }
+			public int UpdateSolution_StartUpdate(ref int pfCancelUpdate)
+			{
+				pfCancelUpdate = CancelIn == "StartUpdate" ? 1 : 0;
+				return VSConstants.S_OK;
+			}
+
 			public int UpdateSolution_Cancel() { return VSConstants.S_OK; }
 			public int OnActiveProjectCfgChange(IVsHierarchy pIVsHierarchy) { return VSConstants.S_OK; }
 		}

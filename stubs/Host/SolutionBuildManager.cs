@@ -34,9 +34,9 @@ namespace ZalriLio.Neptune.HostStandIn
 		}
 
 		/// <summary>
-		/// Tells every listener UpdateSolution_Begin; when none cancels, builds the projects and
-		/// tells each UpdateSolution_Done with the result, else tells each that the build was
-		/// cancelled.
+		/// Tells every listener UpdateSolution_Begin, then, unless it cancelled there,
+		/// UpdateSolution_StartUpdate; when none cancels, builds the projects and tells each
+		/// UpdateSolution_Done with the result, else tells each that the build was cancelled.
 		/// </summary>
 		public int StartUpdateProjectConfigurations(uint cProjs, IVsHierarchy[] rgpHierProjs, uint dwFlags, int fSuppressUI)
 		{
@@ -46,6 +46,8 @@ namespace ZalriLio.Neptune.HostStandIn
 			{
 				var cancelUpdate = 0;
 				listener.UpdateSolution_Begin(ref cancelUpdate);
+				if (cancelUpdate == 0)
+					listener.UpdateSolution_StartUpdate(ref cancelUpdate);
 				cancel |= cancelUpdate;
 			}
 			var succeeded = cancel == 0 && m_ProjectFiles.All(File.Exists) ? 1 : 0;

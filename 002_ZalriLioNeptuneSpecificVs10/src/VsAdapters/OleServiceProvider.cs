@@ -26,12 +26,14 @@ namespace ZalriLio.Neptune.Specific.Vs10.VsAdapters
             var res = m_UnderlyingServiceProvider.QueryService(ref guidService, ref riid, out ppvObject);
 
             // The service GUID and every build manager interface version are listed, so a request
-            // for any of them returns the intercepting wrapper.
-            if (guidService == typeof (SVsSolutionBuildManager).GUID 
+            // for any of them returns the intercepting wrapper. A failed query leaves a null pointer,
+            // which is handed back as it is.
+            if (ppvObject != IntPtr.Zero &&
+                (guidService == typeof (SVsSolutionBuildManager).GUID 
                 || guidService == typeof (IVsSolutionBuildManager).GUID
                 || guidService == typeof (IVsSolutionBuildManager2).GUID
                 || guidService == typeof (IVsSolutionBuildManager3).GUID
-                || guidService == typeof (IVsSolutionBuildManager4).GUID)
+                || guidService == typeof (IVsSolutionBuildManager4).GUID))
             {
                 var underlyingService = Marshal.GetObjectForIUnknown(ppvObject);
                 var intercepter = new SolutionBuildManager(underlyingService, m_Parent);

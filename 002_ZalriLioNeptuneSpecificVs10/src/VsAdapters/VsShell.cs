@@ -63,7 +63,7 @@ namespace ZalriLio.Neptune.Specific.Vs10.VsAdapters
             // Walks up the base types because GetField with NonPublic and Instance does not return
             // private fields declared on a base class, and "_provider" may be declared there. The
             // loop does not stop at the first match.
-            for (var packageType = ppPackage.GetType(); packageType != null; packageType = packageType.BaseType)
+            for (var packageType = ppPackage != null ? ppPackage.GetType() : null; packageType != null; packageType = packageType.BaseType)
             {
                 var packageProviderField = packageType.GetField("_provider",
                                                                 System.Reflection.BindingFlags.NonPublic |

@@ -60,15 +60,16 @@ namespace ZalriLio.Neptune.Specific.Vs10.VsAdapters
         {
             int ret = m_UnderlyingServiceProvider.QueryService(ref guidService, ref riid, out ppvObject);
             // The service GUID and each build-manager interface GUID are listed, so a request for
-            // any of them gets the wrapper.
-            if (
+            // any of them gets the wrapper. A failed query leaves a null pointer, which is handed
+            // back as it is.
+            if (ppvObject != IntPtr.Zero && (
                 guidService == typeof(SVsSolutionBuildManager).GUID ||
                 guidService == typeof(IVsSolutionBuildManager).GUID ||
                 guidService == typeof(IVsSolutionBuildManager2).GUID ||
                 guidService == typeof(IVsSolutionBuildManager3).GUID ||
                 guidService == typeof(IVsSolutionBuildManager5).GUID ||
                 guidService == typeof(IVsSolutionBuildManager4).GUID
-                )
+                ))
             {
                 //this is our best chance / last chance to
                 //get the build manager, override it 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.ComponentModel;
 using System.Reflection;
 using System.Runtime.InteropServices;
@@ -23,6 +24,14 @@ namespace ZalriLio.Neptune.Specific.Vs10.VsAdapters
 		private readonly IVsSolutionBuildManager5 m_VsSolutionBuildManager5;
 
 		private readonly IVsAdapter m_Parent;
+
+		/// <summary>
+		/// The PretendBuildRequested handler of each listener advised through
+		/// IVsSolutionBuildManager2, by adapter and cookie. It is shared because each service
+		/// lookup gives a new wrapper, and a listener may unadvise through another one.
+		/// </summary>
+		private static readonly ConcurrentDictionary<Tuple<IVsAdapter, uint>, EventHandler> m_PretendBuildHandlers =
+			new ConcurrentDictionary<Tuple<IVsAdapter, uint>, EventHandler>();
 
 		/// <summary>
 		/// Each cast throws InvalidCastException if the object lacks that interface, so the object
@@ -58,8 +67,8 @@ namespace ZalriLio.Neptune.Specific.Vs10.VsAdapters
 			var onUserInitiatedBuildMethod = ourType.GetMethod("OnUserInitiatedBuild",
 				BindingFlags.NonPublic | BindingFlags.Instance);
 			// The delegate holds this listener and this adapter. Each advise call adds one more
-			// subscription.
-			m_Parent.PretendBuildRequested += delegate
+			// subscription, which unadvising with the cookie removes.
+			EventHandler pretendBuildHandler = delegate
 			{
 				if (onUserInitiatedBuildMethod != null)
 				{
@@ -71,15 +80,23 @@ namespace ZalriLio.Neptune.Specific.Vs10.VsAdapters
 				// through the wrapper below.
 				pIVsUpdateSolutionEvents.UpdateSolution_Done(1, 0, 0);
 			};
+			m_Parent.PretendBuildRequested += pretendBuildHandler;
 
 			// The host keeps the wrapper, so the cookie returned identifies the wrapper's
 			// registration. Unadvising with that cookie removes the wrapper.
 			IVsUpdateSolutionEvents theirUpdateSolutionEvents = new VsUpdateSolutionEvents(pIVsUpdateSolutionEvents, m_Parent);
-			return m_VsSolutionBuildManager2.AdviseUpdateSolutionEvents(theirUpdateSolutionEvents, out pdwCookie);
+			var result = m_VsSolutionBuildManager2.AdviseUpdateSolutionEvents(theirUpdateSolutionEvents, out pdwCookie);
+			m_PretendBuildHandlers[Tuple.Create(m_Parent, pdwCookie)] = pretendBuildHandler;
+			return result;
 		}
 
 		int IVsSolutionBuildManager2.UnadviseUpdateSolutionEvents(uint dwCookie)
 		{
+			EventHandler pretendBuildHandler;
+			if (m_PretendBuildHandlers.TryRemove(Tuple.Create(m_Parent, dwCookie), out pretendBuildHandler))
+			{
+				m_Parent.PretendBuildRequested -= pretendBuildHandler;
+			}
 			return m_VsSolutionBuildManager2.UnadviseUpdateSolutionEvents(dwCookie);
 		}
 

@@ -18,10 +18,8 @@ namespace ZalriLio.Neptune.Specific.Vs10.VsAdapters
 
 		public int UpdateSolution_Begin(ref int pfCancelUpdate)
 		{
-			// The listener writes into a local copy. A cancel it sets is not passed back, and
-			// pfCancelUpdate keeps the caller's value.
-			int cancelUpdate = pfCancelUpdate;
-			return m_UnderlyingUpdateSolutionEvents.UpdateSolution_Begin(ref cancelUpdate);
+			// The listener writes straight into pfCancelUpdate, so a cancel it sets reaches the caller.
+			return m_UnderlyingUpdateSolutionEvents.UpdateSolution_Begin(ref pfCancelUpdate);
 		}
 
 		public int UpdateSolution_Done(int fSucceeded, int fModified, int fCancelCommand)
@@ -38,8 +36,7 @@ namespace ZalriLio.Neptune.Specific.Vs10.VsAdapters
 
 		public int UpdateSolution_StartUpdate(ref int pfCancelUpdate)
 		{
-			int cancelUpdate = pfCancelUpdate;
-			return m_UnderlyingUpdateSolutionEvents.UpdateSolution_StartUpdate(ref cancelUpdate);
+			return m_UnderlyingUpdateSolutionEvents.UpdateSolution_StartUpdate(ref pfCancelUpdate);
 		}
 
 		public int UpdateSolution_Cancel()
