@@ -5,6 +5,7 @@ namespace ZalriLio.Neptune
 	using System.Runtime.InteropServices;
 
 	using Microsoft.VisualStudio.Shell;
+	using Microsoft.VisualStudio.Shell.Interop;
 	using System.Globalization;
 
 	using ZalriLio.Neptune.Utils;
@@ -14,7 +15,7 @@ namespace ZalriLio.Neptune
 	/// <summary>This is the class that implements the package exposed by this assembly.</summary>
 	[PackageRegistration(UseManagedResourcesOnly = true)]
 	[ProvideOptionPage(typeof(Settings), ".NET Demon", "General", 0, 0, true)]
-	[ProvideAutoLoad("{ADFC4E64-0397-11D1-9F4E-00A0C911004F}")]
+	[ProvideAutoLoad(UIContextGuids80.NoSolution)]
 	[Guid("f24f7b36-d9bc-4669-b6ef-1330e3631cc1")]
 	[ProvideToolWindow(typeof(TestExplorerWindowPane), MultiInstances=false)]
 	[ProvideMenuResource("Menus.ctmenu", 1)]
