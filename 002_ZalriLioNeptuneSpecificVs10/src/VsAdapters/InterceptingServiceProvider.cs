@@ -28,8 +28,7 @@ namespace ZalriLio.Neptune.Specific.Vs10.VsAdapters
             }
             // The build manager is matched by GUID rather than by Type identity, so any type
             // carrying that GUID gets wrapped.
-            var guidB = typeof (SVsSolutionBuildManager);
-            if (serviceType.GUID == guidB.GUID)
+            if (serviceType.GUID == typeof (SVsSolutionBuildManager).GUID)
             {
                 return new SolutionBuildManager(underlyingService, m_Parent);
             }

@@ -36,8 +36,8 @@ namespace ZalriLio.Neptune.Specific.Vs10.VsAdapters
                 || guidService == typeof (IVsSolutionBuildManager4).GUID))
             {
                 var underlyingService = Marshal.GetObjectForIUnknown(ppvObject);
-                var intercepter = new SolutionBuildManager(underlyingService, m_Parent);
-                ppvObject = Marshal.GetIUnknownForObject(intercepter);
+                var interceptor = new SolutionBuildManager(underlyingService, m_Parent);
+                ppvObject = Marshal.GetIUnknownForObject(interceptor);
             }
 
             return res;

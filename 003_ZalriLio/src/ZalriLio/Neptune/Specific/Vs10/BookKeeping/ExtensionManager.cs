@@ -68,11 +68,11 @@ namespace ZalriLio.Neptune.Specific.Vs10.BookKeeping
 
 			//in order to avoid a new nuget package, we'll simply use reflection (that's easier also)
 
-			Type extensionManager = m_ExtensionManager.GetType();
+			Type extensionManagerType = m_ExtensionManager.GetType();
 			// Stops before any reflection if the service is not the expected implementation type,
 			// since the private method lookup below depends on that type.
-			Aver.StringEquals("ExtensionManagerService", extensionManager.Name, matchCase: true, errorMessage: "Extension manager not the type we expected");
-			var method = extensionManager.GetMethod("InitializeInstalledExtensions", BindingFlags.Instance | BindingFlags.NonPublic);
+			Aver.StringEquals("ExtensionManagerService", extensionManagerType.Name, matchCase: true, errorMessage: "Extension manager not the type we expected");
+			var method = extensionManagerType.GetMethod("InitializeInstalledExtensions", BindingFlags.Instance | BindingFlags.NonPublic);
 			//http://stackoverflow.com/questions/17622615/enumerate-all-installed-vs-2012-extensions
 			var paths = (from installedExtension in m_ExtensionManager.GetInstalledExtensions() where !installedExtension.InstalledPerMachine && (installedExtension.State == EnabledState.Disabled || installedExtension.State == EnabledState.PendingDisable) select installedExtension.InstallPath).ToArray();
 			method.Invoke(m_ExtensionManager, new object[] { paths, false });

@@ -30,10 +30,9 @@ namespace ZalriLio.Neptune.Specific.Vs10.VsAdapters
                 return new VsShell((IVsShell)service, m_Parent);
             }
 
-            var sbm = typeof (SVsSolutionBuildManager);
             // Compared by GUID rather than by Type, so an equivalent interop type from another
             // assembly still matches.
-            if (serviceType.GUID == sbm.GUID)
+            if (serviceType.GUID == typeof(SVsSolutionBuildManager).GUID)
             {
                 return new SolutionBuildManager(service, m_Parent);
             }
@@ -73,9 +72,9 @@ namespace ZalriLio.Neptune.Specific.Vs10.VsAdapters
             {
                 //this is our best chance / last chance to
                 //get the build manager, override it 
-                object pvtstart = Marshal.GetObjectForIUnknown(ppvObject);
-                var bm = new SolutionBuildManager(pvtstart, m_Parent);
-                ppvObject = Marshal.GetIUnknownForObject(bm);
+                object underlyingService = Marshal.GetObjectForIUnknown(ppvObject);
+                var interceptor = new SolutionBuildManager(underlyingService, m_Parent);
+                ppvObject = Marshal.GetIUnknownForObject(interceptor);
             }
             // The underlying HRESULT is returned as is. Only the interface pointer may be
             // replaced.
@@ -143,17 +142,17 @@ namespace ZalriLio.Neptune.Specific.Vs10.VsAdapters
             // declared on base types. A null package skips the loop.
             while (packageType != null)
             {
-                var f = packageType.GetField("_provider", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-                if (f != null)
+                var packageProviderField = packageType.GetField("_provider", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+                if (packageProviderField != null)
                 {
-                    var serviceProvider = (IServiceProvider)f.GetValue(ppPackage);
-                    var ft = f.FieldType;
-                    var f2 = ft.GetField("serviceProvider", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-                    var serviceProvider2 = (IOleServiceProvider)f2.GetValue(serviceProvider);
-                    var mad = new OleServiceProvider(serviceProvider2, m_Parent);
+                    var packageProvider = (IServiceProvider)packageProviderField.GetValue(ppPackage);
+                    var packageProviderType = packageProviderField.FieldType;
+                    var serviceProviderField = packageProviderType.GetField("serviceProvider", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+                    var serviceProvider = (IOleServiceProvider)serviceProviderField.GetValue(packageProvider);
+                    var handler = new OleServiceProvider(serviceProvider, m_Parent);
                     // Replaces the inner OLE provider inside the package's provider, so later
                     // service queries from that package pass through OleServiceProvider.
-                    f2.SetValue(serviceProvider, mad);
+                    serviceProviderField.SetValue(packageProvider, handler);
                 }
                 packageType = packageType.BaseType;
             }

@@ -63,8 +63,8 @@ namespace ZalriLio.Neptune.Specific.Vs10.VsAdapters
 			// The method is looked up once here, on the listener's runtime type, and not each time
 			// the event fires. If no such method exists the lookup gives null, and only
 			// UpdateSolution_Done is sent.
-			var ourType = pIVsUpdateSolutionEvents.GetType();
-			var onUserInitiatedBuildMethod = ourType.GetMethod("OnUserInitiatedBuild",
+			var listenerType = pIVsUpdateSolutionEvents.GetType();
+			var onUserInitiatedBuildMethod = listenerType.GetMethod("OnUserInitiatedBuild",
 				BindingFlags.NonPublic | BindingFlags.Instance);
 			// The delegate holds this listener and this adapter. Each advise call adds one more
 			// subscription, which unadvising with the cookie removes.

@@ -12,7 +12,7 @@ namespace ZalriLio.Neptune.Specific.Vs10.VsAdapters
 	/// </summary>
 	internal class VsAdapter : IVsAdapter
 	{
-		private EventHandler m_BuildRequested;
+		private EventHandler m_PretendBuildRequested;
 		/// <summary>
 		/// This starts as an empty delegate, but removing the last handler sets it to null, so Fire
 		/// must still check for null.
@@ -40,34 +40,34 @@ namespace ZalriLio.Neptune.Specific.Vs10.VsAdapters
 		{
 			add
 			{
-				EventHandler StartValue, WantedValue;
+				EventHandler startValue, wantedValue;
 				// Lock-free add. If another thread changed the field between the read and
 				// CompareExchange, the loop retries so neither change is lost.
 				do
 				{
-					StartValue = m_BuildRequested;
-					WantedValue = (EventHandler)Delegate.Combine(StartValue, value);
+					startValue = m_PretendBuildRequested;
+					wantedValue = (EventHandler)Delegate.Combine(startValue, value);
 				}
-				while (StartValue != System.Threading.Interlocked.CompareExchange(ref m_BuildRequested, WantedValue, StartValue));
+				while (startValue != System.Threading.Interlocked.CompareExchange(ref m_PretendBuildRequested, wantedValue, startValue));
 			}
 			remove
 			{
-				EventHandler StartValue, WantedValue;
+				EventHandler startValue, wantedValue;
 				do
 				{
-					StartValue = m_BuildRequested;
+					startValue = m_PretendBuildRequested;
 					// Delegate.Remove returns null once the last handler is gone. Removing a
 					// handler that was never added leaves the list as it was.
-					WantedValue = (EventHandler)Delegate.Remove(StartValue, value);
+					wantedValue = (EventHandler)Delegate.Remove(startValue, value);
 				}
-				while (StartValue != System.Threading.Interlocked.CompareExchange(ref m_BuildRequested, WantedValue, StartValue));
+				while (startValue != System.Threading.Interlocked.CompareExchange(ref m_PretendBuildRequested, wantedValue, startValue));
 			}
 		}
 		public void PretendTheresBeenABuild()
 		{
 			// Reading into a local means a concurrent remove cannot null the field between the
 			// check and the call.
-			var handler = m_BuildRequested;
+			var handler = m_PretendBuildRequested;
 			if (handler != null)
 			{
 				handler(this, EventArgs.Empty);
@@ -78,23 +78,23 @@ namespace ZalriLio.Neptune.Specific.Vs10.VsAdapters
 		{
 			add
 			{
-				EventHandler<CancelEventArgs> StartValue, WantedValue;
+				EventHandler<CancelEventArgs> startValue, wantedValue;
 				do
 				{
-					StartValue = m_SolutionBuildStarted;
-					WantedValue = (EventHandler<CancelEventArgs>)Delegate.Combine(StartValue, value);
+					startValue = m_SolutionBuildStarted;
+					wantedValue = (EventHandler<CancelEventArgs>)Delegate.Combine(startValue, value);
 				}
-				while (StartValue != System.Threading.Interlocked.CompareExchange(ref m_SolutionBuildStarted, WantedValue, StartValue));
+				while (startValue != System.Threading.Interlocked.CompareExchange(ref m_SolutionBuildStarted, wantedValue, startValue));
 			}
 			remove
 			{
-				EventHandler<CancelEventArgs> StartValue, WantedValue;
+				EventHandler<CancelEventArgs> startValue, wantedValue;
 				do
 				{
-					StartValue = m_SolutionBuildStarted;
-					WantedValue = (EventHandler<CancelEventArgs>)Delegate.Remove(StartValue, value);
+					startValue = m_SolutionBuildStarted;
+					wantedValue = (EventHandler<CancelEventArgs>)Delegate.Remove(startValue, value);
 				}
-				while (StartValue != System.Threading.Interlocked.CompareExchange(ref m_SolutionBuildStarted, WantedValue, StartValue));
+				while (startValue != System.Threading.Interlocked.CompareExchange(ref m_SolutionBuildStarted, wantedValue, startValue));
 			}
 		}
 		public void FireSolutionBuildStarted(object o, CancelEventArgs cancelEventArgs)
